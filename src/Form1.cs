@@ -272,7 +272,7 @@ namespace descargaDependencia
 			
 	private void setError(string Error,String title=""){
 				if (InvokeRequired) {
-					this.Invoke(new RespuestaComplete(setRespuesta), new object[] {Error,false});
+					this.Invoke(new RespuestaError(setError), new object[] {Error,title});
 					return;
 				}
 
@@ -854,7 +854,7 @@ namespace descargaDependencia
 			Cursor.Current = Cursors.AppStarting;
 			var processes = Process.GetProcesses(".");
 			foreach (var process in processes) {
-					if (process.ProcessName.ToUpper().Contains(NombreAplicacion))
+					if (process.ProcessName.ToUpper().Contains(NombreAplicacion) && process.Id != Process.GetCurrentProcess().Id)
 						process.Kill();
 			}
 		}

@@ -1,0 +1,8 @@
+namespace descargaDependencia.model
+{
+	public enum Productos
+	{
+		PREMIUM,
+		PLUS
+	}
+}
