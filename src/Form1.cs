@@ -452,6 +452,7 @@ namespace descargaDependencia
 						
 					 if (URLRespuesta =="") {
 					 	MessageBox.Show("No existe url para la dependencia", "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					 	Program.ExitApplication(4);
 					 	return;
 					 }
 						
@@ -937,7 +938,9 @@ namespace descargaDependencia
 						p.Exited += P_Exited;
 						p.WaitForExit();
 						}
-						catch (Exception) {}
+						catch (Exception ex) {
+							RaiseInstallError("No se pudo iniciar la instalacion: "+ ex.Message, 14);
+						}
 
 			}
 			else{
@@ -983,7 +986,7 @@ namespace descargaDependencia
 			if (this.webClient != null && this.webClient.IsBusy) {
 				WebHeaderCollection headers = this.webClient.ResponseHeaders;
 				String val = headers.Get( "Content-Type" );
-				if (val == "" || val.Contains("text/html")) {
+				if (String.IsNullOrEmpty(val) || val.Contains("text/html")) {
 					return false;
 				}
 			}
@@ -996,7 +999,7 @@ namespace descargaDependencia
 			if (webClient != null && webClient.IsBusy) {
 				WebHeaderCollection headers = webClient.ResponseHeaders;
 				String val = headers.Get("Content-Type");
-				if (val == "" || val.Contains("text/html")) {
+				if (String.IsNullOrEmpty(val) || val.Contains("text/html")) {
 					throw new Exception("Fomato incorrecto");
 				}
 			}
