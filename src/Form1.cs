@@ -854,8 +854,9 @@ namespace descargaDependencia
 			
 			Cursor.Current = Cursors.AppStarting;
 			var processes = Process.GetProcesses(".");
+			int idActual = Process.GetCurrentProcess().Id;
 			foreach (var process in processes) {
-					if (process.ProcessName.ToUpper().Contains(NombreAplicacion) && process.Id != Process.GetCurrentProcess().Id)
+					if (process.ProcessName.ToUpper().Contains(NombreAplicacion) && process.Id != idActual)
 						process.Kill();
 			}
 		}
