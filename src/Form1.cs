@@ -266,7 +266,7 @@ namespace descargaDependencia
 					BarraProgresoDescarga.Style = ProgressBarStyle.Blocks;
 					lblIndicacion.Text = "Espere mientras se descarga el archivo de la dependencia faltante \r\nen su equipo.";
 					lblArchivo.Text = "Archivo:";
-					IniciaMain3(respuestaServidor);
+					IniciaMain(respuestaServidor);
 				}
 			}
 			
@@ -408,9 +408,9 @@ namespace descargaDependencia
 			return String.Empty;
 		}
 
-        private void IniciaMain3(string Respuesta)
+        private void IniciaMain(string Respuesta)
         {
-            System.Diagnostics.Debug.WriteLine("--------------IniciaMain3-----------------");
+            System.Diagnostics.Debug.WriteLine("--------------IniciaMain-----------------");
 
             Logger.Info("La inicial es: " + Inicial, true);
             Logger.Info("La Nombre de la aplicacion: " + NombreAplicacion, true);
