@@ -111,11 +111,11 @@ namespace descargaDependencia
         private delegate void RespuestaError(string res, string title);
         private delegate void SimpleAction();
 
-        private Form1.InstallationProgress installProgress;
-        private Form1.InstallationError installError;
-        private Form1.InstallationComplete installComplete;
-        private Form1.RespuestaComplete complete;
-        private Form1.RespuestaError Error;
+        private InstallationProgress installProgress;
+        private InstallationError installError;
+        private InstallationComplete installComplete;
+        private RespuestaComplete complete;
+        private RespuestaError Error;
 
         #endregion
 
@@ -580,7 +580,7 @@ namespace descargaDependencia
                 Uri myUri = new Uri(urlRespuesta);
 
                 try {
-					temporizadorDescarga.Enabled=(true);
+					temporizadorDescarga.Enabled = true;
                     new_Client.DownloadFileAsync(myUri, PathAplicacion_);
 					
                 }
@@ -605,13 +605,11 @@ namespace descargaDependencia
                 BarraProgresoDescarga.Visible = true;
                 new_Client.DownloadProgressChanged += wc_DownloadProgressChanged;
                 Logger.Info("Se registraron eventos", true);
-                string urlRespuesta = (URLRespuesta);
-
                 string PathAplicacion_ = Path.Combine(PathAplicacion, NombreAplicacion);
 
                 lblNombreArchivo.Text = NombreAplicacion;
 
-                Uri myUri = new Uri(urlRespuesta);
+                Uri myUri = new Uri(URLRespuesta);
 
                 try
                 {
@@ -880,14 +878,11 @@ namespace descargaDependencia
 			
 			if ((atributes & FileAttributes.ReadOnly) != FileAttributes.ReadOnly) {
 				
-				Process P = new Process();
-				
-				var argumentos = pathAplicacion;
 				ProcessStartInfo start = new ProcessStartInfo();
 				start.WindowStyle = ProcessWindowStyle.Hidden; // esto es para que no se muestre la consola
 				start.UseShellExecute = true; // tienen que poner esto en true, sino la instalacion quedara en 0 procesos, y eso hara que libreria no reciba el finalizado
 				start.CreateNoWindow = true;	//para que no se vean ventanas
-				start.FileName = Path.Combine( argumentos, Aplicacion );
+				start.FileName = Path.Combine( pathAplicacion, Aplicacion );
 				
 				bool EjecutableValido = false;
 				bool ArgumentoValido = false;
@@ -896,7 +891,7 @@ namespace descargaDependencia
 						start.Arguments = item.Commando;
 						ArgumentoValido = true;
                         if (!item.Ejecutable) {
-							Logger.Info("La dependencia no es un ejecutable, por tanto no se ejecutara:"+item.Descripcion+ "pathAplicacion"+argumentos, true);
+							Logger.Info("La dependencia no es un ejecutable, por tanto no se ejecutara:"+item.Descripcion+ "pathAplicacion"+pathAplicacion, true);
 							EjecutableValido = false;
 						}else {
 							EjecutableValido = true;
@@ -908,7 +903,7 @@ namespace descargaDependencia
 				
 				
 				if (!EjecutableValido) {
-					descargaDependencia.Utils.Logger.Info("la dependencia no es un ejecutable, descarga exitosa", true);
+					Logger.Info("la dependencia no es un ejecutable, descarga exitosa", true);
 					Exit_Code = 0;
 					Environment.Exit(Exit_Code);
 				}
@@ -1019,8 +1014,6 @@ namespace descargaDependencia
 				this.Invoke(new AsyncCompletedEventHandler(wc_DownloadFileCompleted), new object[] {sender, e});
 				return;
 			}
-			
-			WebClient webClient = (sender as WebClient);
 			
 			this.Unsuscribe();
 			temporizadorDescarga.Stop();
