@@ -340,7 +340,6 @@ namespace descargaDependencia
                 esVectorDependenciaOActualizacion.Equals( "B" )) {
                 msj = " actualizacion";
             }
-            string x = "";  
             try {
                 var respuestaServidor = descargaDependencia.ws.CheckUpdatesClient.VerificarDependenciaOActualizacion(IdEquipo,
                                              "1.0.0.0",
@@ -351,13 +350,11 @@ namespace descargaDependencia
             }
             catch (WebException webEx) {                
                 Error?.Invoke(String.Format("Error al conectarse al servicio para obtener detalles de la {0}: La conexión fallo, oprime aceptar, asegura la conexion y reintenta -",msj), "Error en red mientras se verificaban dependencias");
-                x = $"{webEx.Message}-{webEx.ToString()}";
-                Logger.Error(x, false);
+                Logger.Error($"{webEx.Message}-{webEx.ToString()}", false);
                 
             }
             catch (Exception e) {
-                x = e.Message + "-" + e.ToString();
-                Logger.Error(x, false);
+                Logger.Error(e.Message + "-" + e.ToString(), false);
                 Error?.Invoke("Error al conectarse al servicio: " + e.Message + "-" + e.ToString(), "");
 
             }
