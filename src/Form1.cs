@@ -1193,9 +1193,9 @@ namespace descargaDependencia
 				
 				TimeSpan diff = now - lastUpdate;
 
-				long giga = bytes - lastBytes;
+				long bytesNuevos = bytes - lastBytes;
 				
-				long kbsec = (diff.Seconds == 0? 1:giga / diff.Seconds);
+				long kbsec = (diff.Seconds == 0? 1:bytesNuevos / diff.Seconds);
 				
 				if(diff.Seconds == 0) return;
 					lblVelocidad.Text = kbsec +"kb/seg";
